@@ -1,0 +1,10 @@
+namespace ShareFunc {
+    public partial class WebForm1 {
+
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+
+        protected global::System.Web.UI.WebControls.TextBox txtTest;
+
+        protected global::System.Web.UI.WebControls.Button btnTry;
+    }
+}

@@ -538,14 +538,14 @@ namespace ShareFunc
                 case "required":
                     if (String.IsNullOrWhiteSpace(ControlValue))
                     {
-                        JavaScriptExt.Alert(ControlName + "欄位，不可為空白。");
+                        JSFunc.Alert(ControlName + "欄位，不可為空白。");
                         return false;
                     }
                     break;
                 case "maxLength":
                     if (ControlValue.Length > DBConvert.ToConvert<Int32>(CheckValue, 0))
                     {
-                        JavaScriptExt.Alert(ControlName + "欄位，長度不可大於 " + CheckValue + "。");
+                        JSFunc.Alert(ControlName + "欄位，長度不可大於 " + CheckValue + "。");
                         return false;
                     }
                     break;
@@ -755,7 +755,7 @@ namespace ShareFunc
             if (!String.IsNullOrWhiteSpace(parDate))
             {
                 if (parDate.IndexOfAny("-.年月日".ToCharArray()) >= 0)
-                    parDate = parDate.Replace("-", "/").Replace(".", "/").Replace("年", "/").Replace("月", "/").Replace("日", "/");
+                    parDate = parDate.Replace("-", "/").Replace(".", "/").Replace("年", "/").Replace("月", "/").Replace("日", "");
 
                 if (parDate.IndexOf("/") > 0)
                 {
@@ -830,7 +830,7 @@ namespace ShareFunc
         {
             String patern = @"[^0-9]";
             if (!String.IsNullOrWhiteSpace(tmpValue))
-                return Regex.IsMatch(tmpValue, patern);
+                return !Regex.IsMatch(tmpValue, patern);
             else
                 return false;
         }

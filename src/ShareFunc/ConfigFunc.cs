@@ -4,7 +4,6 @@ using System.IO;
 using System.Web;
 using System.Web.Configuration;
 using System.Configuration;
-using ToolsFun;
 using System.Reflection;
 
 namespace ShareFunc {

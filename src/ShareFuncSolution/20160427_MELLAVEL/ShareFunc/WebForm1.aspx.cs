@@ -17,9 +17,9 @@ namespace ShareFunc {
 
             bool isFixed = System.Text.RegularExpressions.Regex.IsMatch(tel, regexFixedLine + "|" + regexFixedLineC);
             if (isFixed)
-                JavaScriptExt.Alert("成功");
+                JSFunc.Alert("成功");
             else
-                JavaScriptExt.Alert("失敗");
+                JSFunc.Alert("失敗");
 
         }
 

@@ -596,7 +596,7 @@ namespace ShareFunc
                 tmpSQL = tmpSQL + Environment.NewLine;
 
             }
-            MyLibrary.DataBaseExt.SelectQueryData(tmpSQL);
+            DBManager.SqlQuery(tmpSQL);
 
         }
 

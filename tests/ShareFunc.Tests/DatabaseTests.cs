@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
@@ -42,6 +43,8 @@ namespace ShareFunc.Tests {
             var more = new List<Parameter> { new Parameter("@big", DbType.Int64, 5000000000L), new Parameter("@flag", DbType.Boolean, true), new Parameter("@n", DbType.Int32, 7) };
             Assert.Equal(new object[] { 5000000001L, 1L, 8L }, Values(DBManager.SqlQuery("SELECT @big + 1, @flag, @n + 1", more).Rows[0]));
 
+            DBManager.ConnectionString = null;
+            Assert.Equal(ConfigurationManager.ConnectionStrings["SqlDbConnStr"].ConnectionString, DBManager.ConnectionString);
             DBManager.ConnectionString = null;
             DBManager.DBIP = "127.0.0.1," + server.Port;
             DBManager.DBName = "ShareFunc";

@@ -21,15 +21,13 @@ namespace ShareFunc.Tests {
             server.Dispose();
         }
 
-        static object[] Values(DataRow row) => row.ItemArray;
-
         [Fact]
         public void QueriesAndCommands() {
             Assert.Equal(2, DBManager.SqlExecute("CREATE TABLE Plan1 (Code nvarchar(10), Name nvarchar(20), Lv int, Amt decimal(10,2), Day datetime, Rate float);"
                 + " INSERT INTO Plan1 VALUES ('P1', '計畫', 1, 12.5, '2016/04/27 00:00:00', 0.5); INSERT INTO Plan1 (Code, Lv) VALUES ('P2', 2)"));
             var rows = DBManager.SqlQuery("SELECT * FROM Plan1 ORDER BY Code").Rows;
-            Assert.Equal(new object[] { "P1", "計畫", 1, 12.5m, new DateTime(2016, 4, 27), 0.5 }, Values(rows[0]));
-            Assert.Equal(new object[] { "P2", DBNull.Value, 2, DBNull.Value, DBNull.Value, DBNull.Value }, Values(rows[1]));
+            Assert.Equal(new object[] { "P1", "計畫", 1, 12.5m, new DateTime(2016, 4, 27), 0.5 }, rows[0].ItemArray);
+            Assert.Equal(new object[] { "P2", DBNull.Value, 2, DBNull.Value, DBNull.Value, DBNull.Value }, rows[1].ItemArray);
 
             var args = new List<Parameter> {
                 new Parameter("@code", DbType.String, "P3"), new Parameter("@lv", DbType.Int16, (short)3),
@@ -38,10 +36,10 @@ namespace ShareFunc.Tests {
             };
             Assert.Equal(1, DBManager.SqlExecute("INSERT INTO Plan1 (Code, Name, Lv, Amt, Day, Rate) VALUES (@code, @name, @lv, @amt, @day, @rate)", args));
             var found = DBManager.SqlQuery("SELECT * FROM Plan1 WHERE Code = @code AND Lv = @lv", args);
-            Assert.Equal(new object[] { "P3", DBNull.Value, 3, 7.25m, new DateTime(2016, 5, 1, 8, 30, 0), 1.5 }, Values(found.Rows.Cast<DataRow>().Single()));
+            Assert.Equal(new object[] { "P3", DBNull.Value, 3, 7.25m, new DateTime(2016, 5, 1, 8, 30, 0), 1.5 }, found.Rows.Cast<DataRow>().Single().ItemArray);
 
             var more = new List<Parameter> { new Parameter("@big", DbType.Int64, 5000000000L), new Parameter("@flag", DbType.Boolean, true), new Parameter("@n", DbType.Int32, 7) };
-            Assert.Equal(new object[] { 5000000001L, 1L, 8L }, Values(DBManager.SqlQuery("SELECT @big + 1, @flag, @n + 1", more).Rows[0]));
+            Assert.Equal(new object[] { 5000000001L, 1L, 8L }, DBManager.SqlQuery("SELECT @big + 1, @flag, @n + 1", more).Rows[0].ItemArray);
 
             DBManager.ConnectionString = null;
             Assert.Equal(ConfigurationManager.ConnectionStrings["SqlDbConnStr"].ConnectionString, DBManager.ConnectionString);
@@ -98,7 +96,7 @@ namespace ShareFunc.Tests {
             outlay.Rows.Add("O1", 12.5m, new DateTime(2016, 4, 27), 0.5);
             Assert.True(DBFunc.BulkCopy(DBManager.ConnectionString, set));
             Assert.Equal("P1,總計畫,1;P2,,2", Plans());
-            Assert.Equal(new object[] { "O1", 12.5m, new DateTime(2016, 4, 27), 0.5 }, Values(DBManager.SqlQuery("SELECT * FROM Outlay").Rows[0]));
+            Assert.Equal(new object[] { "O1", 12.5m, new DateTime(2016, 4, 27), 0.5 }, DBManager.SqlQuery("SELECT * FROM Outlay").Rows[0].ItemArray);
 
             var bad = PlanSet(new object[] { "P3", "新計畫", 1 });
             var missing = bad.Tables.Add("NoSuchTable");

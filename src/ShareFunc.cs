@@ -400,7 +400,7 @@ namespace ShareFunc
                     {
                         //TextBox
                         if (RocDateFlag && name.Contains("Date"))
-                            ((TextBox)Control).Text = ((TextBox)Control).Text.ToRocDate("yyyy/MM/dd");
+                            ((TextBox)Control).Text = obj.ToRocDate("yyyy/MM/dd");
                         else
                             ((TextBox)Control).Text = val;
                     }
@@ -456,7 +456,8 @@ namespace ShareFunc
                         DropDownList tmpDDL = ((DropDownList)Control);
                         if (tmpDDL.SelectedIndex > -1)
                             tmpDDL.Items.FindByValue(tmpDDL.SelectedValue).Selected = false;
-                        tmpDDL.Items.FindByValue(item.Value).Selected = true;
+                        ListItem tmpItem = tmpDDL.Items.FindByValue(item.Value);
+                        if (tmpItem != null) tmpItem.Selected = true;
                     }
                 }
             }
@@ -519,7 +520,7 @@ namespace ShareFunc
                             tmpDDL.SelectedValue = WorkUnitNo;
                     }
                     else
-                        tmpDDL.SelectedValue = "";
+                        tmpDDL.SelectedIndex = tmpDDL.Items.IndexOf(tmpDDL.Items.FindByValue(""));
                 }
             }
         }
@@ -646,6 +647,12 @@ namespace ShareFunc
                 if (Int32.TryParse(v, System.Globalization.NumberStyles.Number, null, out val))
                     return (T)(object)val;
             }
+            else if (typeof(T).Equals(typeof(Int64)))
+            {
+                long val = 0;
+                if (Int64.TryParse(v, System.Globalization.NumberStyles.Number, null, out val))
+                    return (T)(object)val;
+            }
             else if (typeof(T).Equals(typeof(decimal)))
             {
                 decimal val = 0;
@@ -740,7 +747,7 @@ namespace ShareFunc
             if (!((string)value).IsValidDateTime())
                 return null;
             int intYear = ToConvert<Int32>(((string)value).Substring(0, 3), 0) + 1911;
-            string rocDate = intYear + ((string)value).Substring(3, 6);
+            string rocDate = intYear + ((string)value).Substring(3);
             return Convert.ToDateTime(rocDate);
         }
 

@@ -58,8 +58,8 @@ namespace ShareFunc {
             else
             {
                 Uri webConfigurationFileDir = new Uri(Assembly.GetExecutingAssembly().CodeBase);
-                Uri webConfigurationFile = new Uri(Path.GetDirectoryName(webConfigurationFileDir.AbsolutePath) + "/" + pRelativePath + pFileName);
-                ExeConfigurationFileMap webConfigs = new ExeConfigurationFileMap { ExeConfigFilename = webConfigurationFile.AbsolutePath };
+                Uri webConfigurationFile = new Uri(Path.GetDirectoryName(webConfigurationFileDir.LocalPath) + "/" + pRelativePath + pFileName);
+                ExeConfigurationFileMap webConfigs = new ExeConfigurationFileMap { ExeConfigFilename = webConfigurationFile.LocalPath };
                 config = ConfigurationManager.OpenMappedExeConfiguration(webConfigs, ConfigurationUserLevel.None);
             }
             return config;

@@ -17,7 +17,7 @@ namespace ShareFunc {
         {
             pMsg = !string.IsNullOrEmpty(pMsg) ? pMsg : string.Empty;
 
-            Regex Regex = new Regex(@"['""]|[\\][^ntrfb]");
+            Regex Regex = new Regex(@"['""]|[\\](?![ntrfb])");
             MatchEvaluator evaluator = pMatch => @"\" + pMatch.ToString();
             pMsg = Regex.Replace(pMsg, evaluator);
 

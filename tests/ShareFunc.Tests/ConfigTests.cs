@@ -1,4 +1,6 @@
+using System;
 using System.Configuration;
+using System.IO;
 using Xunit;
 
 namespace ShareFunc.Tests {
@@ -11,6 +13,17 @@ namespace ShareFunc.Tests {
             Assert.Equal("Mapped", ConfigFunc.GetAppSetting("SiteName", "cfg/", "Mapped.config"));
             Assert.Equal("Data Source=mapped", ConfigFunc.GetConnStr("MappedDb", "cfg/", "Mapped.config"));
             Assert.Equal("", ConfigFunc.GetAppSetting("NoSuchKey", "cfg/", "Mapped.config"));
+
+            var bin = AppDomain.CurrentDomain.BaseDirectory;
+            var spaced = Path.Combine(Path.GetTempPath(), "share func " + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(spaced, "cfg"));
+            foreach (var dll in Directory.GetFiles(bin, "*.dll")) File.Copy(dll, Path.Combine(spaced, Path.GetFileName(dll)));
+            File.Copy(Path.Combine(bin, "cfg", "Mapped.config"), Path.Combine(spaced, "cfg", "Mapped.config"));
+            try {
+                OwnDomain.Run(() => Assert.Equal("Mapped", ConfigFunc.GetAppSetting("SiteName", "cfg/", "Mapped.config")), spaced);
+            } finally {
+                Directory.Delete(spaced, true);
+            }
         }
 
         [Fact]

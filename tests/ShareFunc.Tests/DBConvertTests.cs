@@ -11,6 +11,7 @@ namespace ShareFunc.Tests {
             Assert.Equal("105/04/27 13:05:09", day.ToRocDT());
             Assert.Equal("", DBNull.Value.ToRocDate() + ((object)null).ToRocDT());
             Assert.Equal(day.Date, "105/04/27".ToDate());
+            Assert.Equal(new DateTime(2016, 4, 7), "105/4/7".ToDate());
             Assert.Null("105/13/40".ToDate());
             Assert.Equal("2016/04/27", day.ToADDate());
             Assert.Equal("2016/04/27 13:05:09", day.ToADDT());

@@ -18,11 +18,16 @@ namespace ShareFunc.Tests {
             public short Lv { get; set; }
             public double Rate { get; set; }
             public int? Opt { get; set; }
+            public bool Ok { get; set; }
+            public long Big { get; set; }
+            public Guid Key { get; set; }
         }
 
         public class Outlay {
             public string Code { get; set; }
             public int Cnt { get; set; }
+            public bool Ok { get; set; }
+            public long Big { get; set; }
         }
 
         public class PlanOutlay {
@@ -33,24 +38,28 @@ namespace ShareFunc.Tests {
         [Fact]
         public void DataTableToModelsAndBack() {
             var dt = new DataTable();
-            foreach (var c in new[] { "Code", "Day", "Amt", "Cnt", "Lv", "Rate", "Opt" }) dt.Columns.Add(c);
-            dt.Rows.Add("P1", "105/04/27", "12.5", "3", "2", "0.5", "9");
-            dt.Rows.Add("P2", "104/01/02", "x", null, null, null, null);
+            foreach (var c in new[] { "Code", "Day", "Amt", "Cnt", "Lv", "Rate", "Opt", "Ok", "Big", "Key" }) dt.Columns.Add(c);
+            var key = Guid.NewGuid();
+            dt.Rows.Add("P1", "105/04/27", "12.5", "3", "2", "0.5", "9", "True", "3000000000", key.ToString());
+            dt.Rows.Add("P2", "104/01/02", "x", null, null, null, null, null, null, null);
 
             var list = dt.ToIList<Plan>();
             Assert.Equal(2, list.Count);
             var p = list[0];
             Assert.Equal(new object[] { "P1", new DateTime(2016, 4, 27), 12.5m, 3, (short)2, 0.5, 9 }, new object[] { p.Code, p.Day, p.Amt, p.Cnt, p.Lv, p.Rate, p.Opt });
+            Assert.Equal(new object[] { true, 3000000000L, key }, new object[] { p.Ok, p.Big, p.Key });
             Assert.Equal(new object[] { 0m, 0, null }, new object[] { list[1].Amt, list[1].Cnt, list[1].Opt });
 
             var mix = new DataTable();
-            foreach (var c in new[] { "pln_Code", "pln_Day", "oul_Code", "oul_Cnt" }) mix.Columns.Add(c);
-            mix.Rows.Add("P1", "105/04/27", "O1", "7");
+            foreach (var c in new[] { "pln_Code", "pln_Day", "oul_Code", "oul_Cnt", "oul_Ok", "oul_Big" }) mix.Columns.Add(c);
+            mix.Rows.Add("P1", "105/04/27", "O1", "7", "True", "3000000000");
             var m = mix.ToMixIList<PlanOutlay>().Single();
             Assert.Equal("P1", m.M_pln.Code);
             Assert.Equal(new DateTime(2016, 4, 27), m.M_pln.Day);
             Assert.Equal("O1", m.M_oul.Code);
             Assert.Equal(7, m.M_oul.Cnt);
+            Assert.True(m.M_oul.Ok);
+            Assert.Equal(3000000000L, m.M_oul.Big);
 
             var back = list.ModelToDT();
             Assert.Equal(typeof(int), back.Columns["Opt"].DataType);
@@ -78,6 +87,18 @@ namespace ShareFunc.Tests {
 
             var delete = Flat(DBFunc.GetDeleteSQL("T1", dt, new List<string> { "Id" }));
             Assert.Equal("Delete T1 where 1= 1 AND [Id] = 1 ;;", delete);
+
+            var empty = new DataTable();
+            empty.Columns.Add("Id", typeof(long));
+            empty.Columns.Add("Day", typeof(DateTime));
+            empty.Columns.Add("Amt", typeof(decimal));
+            empty.Rows.Add(3000000000L, DBNull.Value, DBNull.Value);
+            Assert.Equal("INSERT INTO T2 ( [Id],[Day],[Amt] ) VALUES ( 3000000000 ,Null ,Null ) ;", Flat(DBFunc.GetInsertSQL("T2", empty)));
+            Assert.Equal("Update T2 set [Day] = Null , [Amt] = Null where 1= 1 AND [Id] = 3000000000 ;;", Flat(DBFunc.GetUpdateSQL("T2", empty, new List<string> { "Id" })));
+            Assert.Equal("Update T2 set [Id] = 3000000000 , [Amt] = Null where 1= 1 AND [Day] = Null ;;", Flat(DBFunc.GetUpdateSQL("T2", empty, new List<string> { "Day" })));
+            Assert.Equal("Delete T2 where 1= 1 AND [Id] = 3000000000 AND [Day] = Null AND [Amt] = Null ;;", Flat(DBFunc.GetDeleteSQL("T2", empty, new List<string> { "Id", "Day", "Amt" })));
+            Assert.Throws<ArgumentException>(() => DBFunc.GetUpdateSQL("T2", empty, new List<string> { "ID" }));
+            Assert.Throws<ArgumentException>(() => DBFunc.GetDeleteSQL("T2", empty, new List<string> { "ID" }));
         }
 
         static string Flat(string sql) => string.Join(" ", sql.Split(new[] { ' ', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries));

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Web;
 using System.Web.UI;
+using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using ShareWebCtrl.Models;
 using Xunit;
@@ -20,6 +21,7 @@ namespace ShareFunc.Tests {
             public decimal Amt { get; set; }
             public string Kind { get; set; }
             public int Flag { get; set; }
+            public DateTime? EndDate { get; set; }
         }
 
         static string[] Values(ListControl ddl) => ddl.Items.Cast<ListItem>().Select(i => i.Value).ToArray();
@@ -130,14 +132,19 @@ namespace ShareFunc.Tests {
             var back = new[] { new TextBox { ID = "txt_Name" }, new TextBox { ID = "txt_Day" } };
             var backKind = KindDDL("ddl_Kind");
             var backFlag = new CheckBox { ID = "chk_Flag" };
-            foreach (Control c in back.Concat(new Control[] { backKind, backFlag })) panel.Controls.Add(c);
+            var backEnd = new TextBox { ID = "txt_EndDate" };
+            foreach (Control c in back.Concat(new Control[] { backKind, backFlag, backEnd })) panel.Controls.Add(c);
             panel.Controls.SetControls(model);
             Assert.Equal("王小明", back[0].Text);
             Assert.Equal("105/04/27", back[1].Text);
             Assert.Equal("B", backKind.SelectedValue);
             Assert.True(backFlag.Checked);
-            panel.Controls.SetControls(new Model());
+            model.EndDate = new DateTime(2016, 4, 28);
+            panel.Controls.SetControls(model, RocDateFlag: true);
+            Assert.Equal("105/04/28", backEnd.Text);
+            panel.Controls.SetControls(new Model(), RocDateFlag: true);
             Assert.False(backFlag.Checked);
+            Assert.Equal("", backEnd.Text);
         });
 
         [Fact]
@@ -149,8 +156,11 @@ namespace ShareFunc.Tests {
             var unit = KindDDL("ddlWorkUnitNo");
             var kind = KindDDL("ddlKind");
             kind.SelectedValue = "B";
+            var year = new DropDownList { ID = "ddlYear" };
+            year.BindYearDDL(105, 1);
+            year.SelectedValue = "106";
             var page = new Panel();
-            foreach (Control c in new Control[] { panel, date, unit, kind }) page.Controls.Add(c);
+            foreach (Control c in new Control[] { panel, date, unit, kind, year }) page.Controls.Add(c);
 
             page.Controls.SetReadOnly();
             Assert.True(inner.ReadOnly && date.ReadOnly);
@@ -164,6 +174,7 @@ namespace ShareFunc.Tests {
             Assert.Equal("100/12/31", date.Text);
             Assert.Equal("A", unit.SelectedValue);
             Assert.Equal("", kind.SelectedValue);
+            Assert.Equal("104", year.SelectedValue);
             page.Controls.ClearCtrlsData(DateTime.Now.Year - 1911, "B", "2");
             Assert.Equal(DateTime.Now.ToRocDate(), date.Text);
             Assert.Equal("A", unit.SelectedValue);
@@ -196,6 +207,9 @@ namespace ShareFunc.Tests {
             page.Controls.SetSearchCtrls(search);
             Assert.Equal("b王小明/b", name2.Text);
             Assert.Equal("A", kind2.SelectedValue);
+            page.Controls.SetSearchCtrls(new Dictionary<string, string> { { "tsbName", "王" } });
+            Assert.Equal("王", name2.Text);
+            Assert.Equal("", kind2.SelectedValue);
         });
 
         [Fact]
@@ -216,6 +230,16 @@ namespace ShareFunc.Tests {
             } finally {
                 HttpContext.Current = null;
             }
+
+            var page3 = new Page();
+            var form = new HtmlForm { ID = "f" };
+            page3.Controls.Add(form);
+            HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/", ""), new HttpResponse(TextWriter.Null)) { Handler = page3 };
+            JSFunc.Alert(@"C:\new 'a' \'b' \\ end\");
+            HttpContext.Current = null;
+            var html = new StringWriter();
+            form.RenderControl(new HtmlTextWriter(html));
+            Assert.Contains(@"alert('C:\new \'a\' \\\'b\' \\\\ end\\');", html.ToString());
         });
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Data;
 using System.Data.Common;
 using System.Data.OleDb;
@@ -94,7 +95,7 @@ namespace ShareFunc
                             }
                             else
                             {
-                                property.SetValue(item, dataValue, null);
+                                property.SetValue(item, dataType.IsInstanceOfType(dataValue) ? dataValue : TypeDescriptor.GetConverter(dataType).ConvertFromString(dataValue), null);
                             }
                         }
                     }
@@ -183,7 +184,7 @@ namespace ShareFunc
                                     }
                                     else
                                     {
-                                        memberProperty.SetValue(memberObj, dataValue, null);
+                                        memberProperty.SetValue(memberObj, dataType.IsInstanceOfType(dataValue) ? dataValue : TypeDescriptor.GetConverter(dataType).ConvertFromString(dataValue), null);
                                     }
                                 }
                             }
@@ -266,10 +267,12 @@ namespace ShareFunc
 
                     if (tmpColumn.DataType == typeof(string))
                         tmpSQLSource2 = "'" + tmpValue2.Replace("'", "''") + "'" + Environment.NewLine;
+                    else if (tmpRow.IsNull(tmpColumn))
+                        tmpParas = "Null";
                     else if (tmpColumn.DataType == typeof(DateTime))
                         tmpSQLSource2 = "'" + Convert.ToDateTime(tmpRow[tmpColumn]).ToString("yyyy/MM/dd HH:mm:ss") + "'" + Environment.NewLine;
                     else if (tmpColumn.DataType == typeof(int) || tmpColumn.DataType == typeof(short) || tmpColumn.DataType == typeof(long))
-                        tmpParas = DBConvert.ToConvert<int>(tmpValue2, 0).ToString();
+                        tmpParas = DBConvert.ToConvert<long>(tmpValue2, 0).ToString();
                     else if (tmpColumn.DataType == typeof(decimal))
                         tmpParas = DBConvert.ToConvert<decimal>(tmpValue2, 0).ToString();
                     else if (tmpColumn.DataType == typeof(double))
@@ -316,7 +319,7 @@ namespace ShareFunc
                         string tmpValue = tmpRow[tmpColumn].ToString();
                         if (tmpColumn.DataType == typeof(string))
                             tmpWile = tmpWhereSource2.Replace("{@column}", QuoteName(tmpColumn.ColumnName)).Replace("{@column_value}", "'" + tmpValue.Replace("'", "''") + "'") + Environment.NewLine;
-                        else if (tmpColumn.DataType == typeof(DateTime))
+                        else if (tmpColumn.DataType == typeof(DateTime) && !tmpRow.IsNull(tmpColumn))
                             tmpWile = tmpWhereSource2.Replace("{@column}", QuoteName(tmpColumn.ColumnName)).Replace("{@column_value}", "'" + Convert.ToDateTime(tmpRow[tmpColumn]).ToString("yyyy/MM/dd HH:mm:ss") + "'") + Environment.NewLine;
                         else
                             tmpWile = tmpWhereSource2.Replace("{@column}", QuoteName(tmpColumn.ColumnName)).Replace("{@column_value}", ToSqlLiteral(tmpRow[tmpColumn])) + Environment.NewLine;
@@ -332,10 +335,12 @@ namespace ShareFunc
 
                         if (tmpColumn.DataType == typeof(string))
                             tmpSQLSource2 = "'" + tmpValue.Replace("'", "''") + "'";
+                        else if (tmpRow.IsNull(tmpColumn))
+                            tmpSQLSource2 = "Null";
                         else if (tmpColumn.DataType == typeof(DateTime))
                             tmpSQLSource2 = "'" + Convert.ToDateTime(tmpRow[tmpColumn]).ToString("yyyy/MM/dd HH:mm:ss") + "'";
                         else if (tmpColumn.DataType == typeof(int) || tmpColumn.DataType == typeof(short) || tmpColumn.DataType == typeof(long))
-                            tmpSQLSource2 = DBConvert.ToConvert<int>(tmpValue, 0).ToString();
+                            tmpSQLSource2 = DBConvert.ToConvert<long>(tmpValue, 0).ToString();
                         else if (tmpColumn.DataType == typeof(decimal))
                             tmpSQLSource2 = DBConvert.ToConvert<decimal>(tmpValue, 0).ToString();
                         else if (tmpColumn.DataType == typeof(double))
@@ -351,6 +356,7 @@ namespace ShareFunc
                 }
 
                 if (tmpUpdateData1.Length > 0) tmpUpdateData1 = tmpUpdateData1.Remove(tmpUpdateData1.LastIndexOf(','), 1);
+                if (tmpWhereSource == "") throw new ArgumentException("tmpKey 沒有對應的欄位", "tmpKey");
 
                 tmpSQLSource1 = tmpSQLSource1.Replace("{@replace_Table}", tmpTableName).Replace("{@replace_UpdateData}", tmpUpdateData1).Replace("{@where}", tmpWhereSource);
 
@@ -383,10 +389,12 @@ namespace ShareFunc
 
                         if (tmpColumn.DataType == typeof(string))
                             tmpSQLSource2 = "'" + tmpValue.Replace("'", "''") + "'";
+                        else if (tmpRow.IsNull(tmpColumn))
+                            tmpSQLSource2 = "Null";
                         else if (tmpColumn.DataType == typeof(DateTime))
                             tmpSQLSource2 = "'" + Convert.ToDateTime(tmpRow[tmpColumn]).ToString("yyyy/MM/dd HH:mm:ss") + "'";
                         else if (tmpColumn.DataType == typeof(int) || tmpColumn.DataType == typeof(short) || tmpColumn.DataType == typeof(long))
-                            tmpSQLSource2 = DBConvert.ToConvert<int>(tmpValue, 0).ToString();
+                            tmpSQLSource2 = DBConvert.ToConvert<long>(tmpValue, 0).ToString();
                         else if (tmpColumn.DataType == typeof(decimal))
                             tmpSQLSource2 = DBConvert.ToConvert<decimal>(tmpValue, 0).ToString();
                         else if (tmpColumn.DataType == typeof(double))
@@ -400,7 +408,7 @@ namespace ShareFunc
                     }
                 }
 
-
+                if (tmpWhereSource == "") throw new ArgumentException("tmpKey 沒有對應的欄位", "tmpKey");
                 tmpSQLSource1 = tmpSQLSource1.Replace("{@replace_Table}", tmpTableName).Replace("{@where}", tmpWhereSource);
 
                 tmpSQL1 = tmpSQL1 + tmpSQLSource1 + ";" + Environment.NewLine;

@@ -88,17 +88,17 @@ namespace ShareFunc.Tests {
             var delete = Flat(DBFunc.GetDeleteSQL("T1", dt, new List<string> { "Id" }));
             Assert.Equal("Delete T1 where 1= 1 AND [Id] = 1 ;;", delete);
 
-            var empty = new DataTable();
-            empty.Columns.Add("Id", typeof(long));
-            empty.Columns.Add("Day", typeof(DateTime));
-            empty.Columns.Add("Amt", typeof(decimal));
-            empty.Rows.Add(3000000000L, DBNull.Value, DBNull.Value);
-            Assert.Equal("INSERT INTO T2 ( [Id],[Day],[Amt] ) VALUES ( 3000000000 ,Null ,Null ) ;", Flat(DBFunc.GetInsertSQL("T2", empty)));
-            Assert.Equal("Update T2 set [Day] = Null , [Amt] = Null where 1= 1 AND [Id] = 3000000000 ;;", Flat(DBFunc.GetUpdateSQL("T2", empty, new List<string> { "Id" })));
-            Assert.Equal("Update T2 set [Id] = 3000000000 , [Amt] = Null where 1= 1 AND [Day] = Null ;;", Flat(DBFunc.GetUpdateSQL("T2", empty, new List<string> { "Day" })));
-            Assert.Equal("Delete T2 where 1= 1 AND [Id] = 3000000000 AND [Day] = Null AND [Amt] = Null ;;", Flat(DBFunc.GetDeleteSQL("T2", empty, new List<string> { "Id", "Day", "Amt" })));
-            Assert.Throws<ArgumentException>(() => DBFunc.GetUpdateSQL("T2", empty, new List<string> { "ID" }));
-            Assert.Throws<ArgumentException>(() => DBFunc.GetDeleteSQL("T2", empty, new List<string> { "ID" }));
+            var nullCells = new DataTable();
+            nullCells.Columns.Add("Id", typeof(long));
+            nullCells.Columns.Add("Day", typeof(DateTime));
+            nullCells.Columns.Add("Amt", typeof(decimal));
+            nullCells.Rows.Add(3000000000L, DBNull.Value, DBNull.Value);
+            Assert.Equal("INSERT INTO T2 ( [Id],[Day],[Amt] ) VALUES ( 3000000000 ,Null ,Null ) ;", Flat(DBFunc.GetInsertSQL("T2", nullCells)));
+            Assert.Equal("Update T2 set [Day] = Null , [Amt] = Null where 1= 1 AND [Id] = 3000000000 ;;", Flat(DBFunc.GetUpdateSQL("T2", nullCells, new List<string> { "Id" })));
+            Assert.Equal("Update T2 set [Id] = 3000000000 , [Amt] = Null where 1= 1 AND [Day] = Null ;;", Flat(DBFunc.GetUpdateSQL("T2", nullCells, new List<string> { "Day" })));
+            Assert.Equal("Delete T2 where 1= 1 AND [Id] = 3000000000 AND [Day] = Null AND [Amt] = Null ;;", Flat(DBFunc.GetDeleteSQL("T2", nullCells, new List<string> { "Id", "Day", "Amt" })));
+            Assert.Throws<ArgumentException>(() => DBFunc.GetUpdateSQL("T2", nullCells, new List<string> { "ID" }));
+            Assert.Throws<ArgumentException>(() => DBFunc.GetDeleteSQL("T2", nullCells, new List<string> { "ID" }));
         }
 
         static string Flat(string sql) => string.Join(" ", sql.Split(new[] { ' ', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries));

@@ -100,10 +100,9 @@ namespace ShareFunc {
         }
 
         public static DataTable SqlQuery(string SQL, List<Parameter> parameterList) {
-            SqlConnection conn = new SqlConnection(ConnectionString);
+            SqlConnection conn = null;
             SqlCommand cmd = null;
             SqlDataAdapter adpt = null;
-            DataSet ds = null;
             DataTable ReturnValue = null;
 
             try {
@@ -130,12 +129,10 @@ namespace ShareFunc {
             } finally {
                 if (conn != null) conn.Close();
                 if (cmd != null) cmd.Dispose();
-                if (ds != null) ds.Dispose();
                 if (adpt != null) adpt.Dispose();
                 if (conn != null) conn.Dispose();
 
                 adpt = null;
-                ds = null;
                 cmd = null;
                 conn = null;
             }
@@ -155,9 +152,7 @@ namespace ShareFunc {
             try {
                 conn.Open();
                 cmd = new SqlCommand(SQL, conn);
-                int msgCode = cmd.ExecuteNonQuery();
-
-                return msgCode;
+                return cmd.ExecuteNonQuery();
             } catch (SqlException SqlEx) {
                 throw SqlEx;
             } finally {
@@ -193,9 +188,7 @@ namespace ShareFunc {
                     cmd.Parameters.Add(p1);
                 }
 
-                int msgCode = cmd.ExecuteNonQuery();
-
-                return msgCode;
+                return cmd.ExecuteNonQuery();
             } catch (SqlException SqlEx) {
                 throw SqlEx;
             } finally {

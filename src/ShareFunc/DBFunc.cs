@@ -33,9 +33,9 @@ namespace ShareFunc
             IList<T> result = new List<T>();
 
             T item;
-            foreach (var row in table.Rows)
+            foreach (DataRow row in table.Rows)
             {
-                item = MappingItem<T>((DataRow)row, properties);
+                item = MappingItem<T>(row, properties);
                 result.Add(item);
             }
 
@@ -116,33 +116,33 @@ namespace ShareFunc
             var properties = typeof(T).GetProperties().ToList();
             IList<T> result = new List<T>();
 
-            foreach (var row in table.Rows)
+            foreach (DataRow row in table.Rows)
             {
                 var item = new T();
 
                 foreach (var property in properties)
                 {
-                    var memberTyp = property.PropertyType;
+                    var memberType = property.PropertyType;
 
                     //Member名稱
-                    string memberPropertysName = property.Name;
+                    string memberName = property.Name;
 
-                    var memberPropertys = memberTyp.GetProperties().ToList();
+                    var memberProperties = memberType.GetProperties().ToList();
 
                     //建立會員資料
-                    object memberObj = Activator.CreateInstance(memberTyp);
+                    object memberObj = Activator.CreateInstance(memberType);
 
-                    string memberPrefix = memberPropertysName.Split('_')[1];
+                    string memberPrefix = memberName.Split('_')[1];
 
-                    foreach (var memberProperty in memberPropertys)
+                    foreach (var memberProperty in memberProperties)
                     {
-                        string mergerPropStr = memberPrefix + '_' + memberProperty.Name;
+                        string columnName = memberPrefix + '_' + memberProperty.Name;
 
                         //判斷此SQL是否有查詢
-                        if (((DataRow)row).Table.Columns.Contains(mergerPropStr))
+                        if (row.Table.Columns.Contains(columnName))
                         {
                             var dataType = memberProperty.PropertyType;
-                            var dataValue = ((DataRow)row)[mergerPropStr].ToString();
+                            var dataValue = row[columnName].ToString();
 
                             if (dataType == typeof(DateTime))
                                 memberProperty.SetValue(memberObj, DBConvert.ToDate(dataValue), null);
@@ -173,7 +173,7 @@ namespace ShareFunc
                             }
                             else
                             {
-                                if (((DataRow)row)[mergerPropStr] != System.DBNull.Value)
+                                if (row[columnName] != System.DBNull.Value)
                                 {
                                     //若型別為可為null值型別
                                     Type underlyingType = Nullable.GetUnderlyingType(dataType);
@@ -210,30 +210,27 @@ namespace ShareFunc
         {
             //字段列表
             DataTable returnData = new DataTable();
-            PropertyInfo[] propertys = null;//保存反射獲取的字段
+            PropertyInfo[] properties = null;//保存反射獲取的字段
             foreach (T t in Model)
             {
-                if (propertys == null)
+                if (properties == null)
                 {
-                    Type type_ThisObj = t.GetType();
-                    propertys = type_ThisObj.GetProperties();//反射獲取字段
-                    foreach (PropertyInfo p in propertys)
+                    properties = t.GetType().GetProperties();//反射獲取字段
+                    foreach (PropertyInfo p in properties)
                     {
-                        PropertyInfo thisP = p;
-                        Type thisType = thisP.PropertyType;
+                        Type thisType = p.PropertyType;
                         //判斷是否為可以為空的列
                         if (thisType.IsGenericType && thisType.GetGenericTypeDefinition() == typeof(Nullable<>))
                             thisType = thisType.GetGenericArguments()[0];
 
-                        returnData.Columns.Add(thisP.Name, thisType);
+                        returnData.Columns.Add(p.Name, thisType);
                     }
 
                 }
                 DataRow newRow = returnData.NewRow(); //返回一個DataRow           
-                foreach (PropertyInfo p in propertys)
+                foreach (PropertyInfo p in properties)
                 {
-                    PropertyInfo thisP = p;
-                    newRow[thisP.Name] = (thisP.GetValue(t, null) ?? DBNull.Value);
+                    newRow[p.Name] = (p.GetValue(t, null) ?? DBNull.Value);
                 }
                 returnData.Rows.Add(newRow);
             }
@@ -304,31 +301,31 @@ namespace ShareFunc
             foreach (DataRow tmpRow in tmpUpdateData.Rows)
             {
                 string tmpSQLSource1 = " \r\nUpdate    {@replace_Table} \r\nset\r\n   {@replace_UpdateData}\r\nwhere  1= 1\r\n {@where}  ;";
-                string tmpWhereSource1 = " {@column} = {@column_value}";
-                string tmpWhereSource2 = "AND {@column} = {@column_value}";
+                string tmpSetTemplate = " {@column} = {@column_value}";
+                string tmpWhereTemplate = "AND {@column} = {@column_value}";
 
                 string tmpWhereSource = "";
-                string tmpUpdateData1 = "";
+                string tmpSetSource = "";
 
                 foreach (DataColumn tmpColumn in tmpUpdateData.Columns)
                 {
                     if (tmpKey.Contains(tmpColumn.ColumnName))
                     {
-                        string tmpWile = "";
+                        string tmpClause = "";
 
                         string tmpValue = tmpRow[tmpColumn].ToString();
                         if (tmpColumn.DataType == typeof(string))
-                            tmpWile = tmpWhereSource2.Replace("{@column}", QuoteName(tmpColumn.ColumnName)).Replace("{@column_value}", "'" + tmpValue.Replace("'", "''") + "'") + Environment.NewLine;
+                            tmpClause = tmpWhereTemplate.Replace("{@column}", QuoteName(tmpColumn.ColumnName)).Replace("{@column_value}", "'" + tmpValue.Replace("'", "''") + "'") + Environment.NewLine;
                         else if (tmpColumn.DataType == typeof(DateTime) && !tmpRow.IsNull(tmpColumn))
-                            tmpWile = tmpWhereSource2.Replace("{@column}", QuoteName(tmpColumn.ColumnName)).Replace("{@column_value}", "'" + Convert.ToDateTime(tmpRow[tmpColumn]).ToString("yyyy/MM/dd HH:mm:ss") + "'") + Environment.NewLine;
+                            tmpClause = tmpWhereTemplate.Replace("{@column}", QuoteName(tmpColumn.ColumnName)).Replace("{@column_value}", "'" + Convert.ToDateTime(tmpRow[tmpColumn]).ToString("yyyy/MM/dd HH:mm:ss") + "'") + Environment.NewLine;
                         else
-                            tmpWile = tmpWhereSource2.Replace("{@column}", QuoteName(tmpColumn.ColumnName)).Replace("{@column_value}", ToSqlLiteral(tmpRow[tmpColumn])) + Environment.NewLine;
+                            tmpClause = tmpWhereTemplate.Replace("{@column}", QuoteName(tmpColumn.ColumnName)).Replace("{@column_value}", ToSqlLiteral(tmpRow[tmpColumn])) + Environment.NewLine;
 
-                        tmpWhereSource = tmpWhereSource + tmpWile + Environment.NewLine;
+                        tmpWhereSource = tmpWhereSource + tmpClause + Environment.NewLine;
                     }
                     else
                     {
-                        string tmpWile = "";
+                        string tmpClause = "";
                         string tmpSQLSource2 = "";
 
                         string tmpValue = tmpRow[tmpColumn].ToString();
@@ -349,16 +346,16 @@ namespace ShareFunc
                             tmpSQLSource2 = ToSqlLiteral(tmpRow[tmpColumn]);
 
 
-                        tmpWile = tmpWhereSource1.Replace("{@column}", QuoteName(tmpColumn.ColumnName)).Replace("{@column_value}", tmpSQLSource2) + Environment.NewLine;
+                        tmpClause = tmpSetTemplate.Replace("{@column}", QuoteName(tmpColumn.ColumnName)).Replace("{@column_value}", tmpSQLSource2) + Environment.NewLine;
 
-                        tmpUpdateData1 = tmpUpdateData1 + tmpWile + ",";
+                        tmpSetSource = tmpSetSource + tmpClause + ",";
                     }
                 }
 
-                if (tmpUpdateData1.Length > 0) tmpUpdateData1 = tmpUpdateData1.Remove(tmpUpdateData1.LastIndexOf(','), 1);
+                if (tmpSetSource.Length > 0) tmpSetSource = tmpSetSource.Remove(tmpSetSource.LastIndexOf(','), 1);
                 if (tmpWhereSource == "") throw new ArgumentException("tmpKey 沒有對應的欄位", "tmpKey");
 
-                tmpSQLSource1 = tmpSQLSource1.Replace("{@replace_Table}", tmpTableName).Replace("{@replace_UpdateData}", tmpUpdateData1).Replace("{@where}", tmpWhereSource);
+                tmpSQLSource1 = tmpSQLSource1.Replace("{@replace_Table}", tmpTableName).Replace("{@replace_UpdateData}", tmpSetSource).Replace("{@where}", tmpWhereSource);
 
                 tmpSQL1 = tmpSQL1 + tmpSQLSource1 + ";" + Environment.NewLine;
             }
@@ -368,21 +365,21 @@ namespace ShareFunc
             return tmpSQL1;
         }
 
-        public static string GetDeleteSQL(string tmpTableName, DataTable tmpUpdateData, List<string> tmpKey)
+        public static string GetDeleteSQL(string tmpTableName, DataTable tmpDeleteData, List<string> tmpKey)
         {
             string tmpSQL1 = "";
-            foreach (DataRow tmpRow in tmpUpdateData.Rows)
+            foreach (DataRow tmpRow in tmpDeleteData.Rows)
             {
                 string tmpSQLSource1 = " \r\nDelete    {@replace_Table} \r\nwhere  1= 1\r\n {@where}  ;";
-                string tmpWhereSource2 = "AND {@column} = {@column_value}";
+                string tmpWhereTemplate = "AND {@column} = {@column_value}";
 
                 string tmpWhereSource = "";
 
-                foreach (DataColumn tmpColumn in tmpUpdateData.Columns)
+                foreach (DataColumn tmpColumn in tmpDeleteData.Columns)
                 {
                     if (tmpKey.Contains(tmpColumn.ColumnName))
                     {
-                        string tmpWile = "";
+                        string tmpClause = "";
                         string tmpSQLSource2 = "";
 
                         string tmpValue = tmpRow[tmpColumn].ToString();
@@ -402,9 +399,9 @@ namespace ShareFunc
                         else
                             tmpSQLSource2 = ToSqlLiteral(tmpRow[tmpColumn]);
 
-                        tmpWile = tmpWhereSource2.Replace("{@column}", QuoteName(tmpColumn.ColumnName)).Replace("{@column_value}", tmpSQLSource2) + Environment.NewLine;
+                        tmpClause = tmpWhereTemplate.Replace("{@column}", QuoteName(tmpColumn.ColumnName)).Replace("{@column_value}", tmpSQLSource2) + Environment.NewLine;
 
-                        tmpWhereSource = tmpWhereSource + tmpWile + Environment.NewLine;
+                        tmpWhereSource = tmpWhereSource + tmpClause + Environment.NewLine;
                     }
                 }
 

@@ -190,10 +190,10 @@ namespace ShareFunc
                 else if (tmpControl is RadioButtonList)
                     try
                     {
-                        RadioButtonList tmpDDL = ((RadioButtonList)tmpControl);
-                        if (tmpDDL.SelectedIndex > -1)
-                            tmpDDL.Items.FindByValue(tmpDDL.SelectedValue).Selected = false;
-                        tmpDDL.Items.FindByValue(ControlValue).Selected = true;
+                        RadioButtonList tmpRBL = ((RadioButtonList)tmpControl);
+                        if (tmpRBL.SelectedIndex > -1)
+                            tmpRBL.Items.FindByValue(tmpRBL.SelectedValue).Selected = false;
+                        tmpRBL.Items.FindByValue(ControlValue).Selected = true;
                     }
                     catch { }
                 else if (tmpControl is CheckBox)
@@ -244,7 +244,7 @@ namespace ShareFunc
 
                     Control control = tmpRow.Cells[i].Controls[j];
 
-                    var name = control.ClientID.ToString();
+                    var name = control.ClientID;
                     name = Regex.Replace(name, "GridView[0-9]{1}_", "", RegexOptions.None);
                     name = Regex.Replace(name, "ctl[0-9]{2}_", "", RegexOptions.None);
                     name = Regex.Replace(name, "_[0-9]{1,2}", "", RegexOptions.None);
@@ -279,12 +279,12 @@ namespace ShareFunc
                     val = ((CheckBox)xControl).Checked == true ? "1" : "0";
                 else if (xControl is CheckBoxList)
                 {
-                    CheckBoxList tmpListView = xControl as CheckBoxList;
+                    CheckBoxList tmpCBL = xControl as CheckBoxList;
 
-                    for (Int32 i = 0; i < tmpListView.Items.Count; i++)
+                    for (Int32 i = 0; i < tmpCBL.Items.Count; i++)
                     {
-                        if (tmpListView.Items[i].Selected == true)
-                            val += tmpListView.Items[i].Value.Trim() + ",";
+                        if (tmpCBL.Items[i].Selected == true)
+                            val += tmpCBL.Items[i].Value.Trim() + ",";
                     }
                     if (!String.IsNullOrWhiteSpace(val))
                         val = val.TrimEnd(',');
@@ -349,11 +349,11 @@ namespace ShareFunc
         /// <param name="OtherItem">賦值目標對象</param>
         public static void SetModel<T>(this T Item, T OtherItem)
         {
-            var itemProperties = OtherItem.GetType().GetProperties();
-            var infoProperty = Item.GetType();
-            foreach (System.Reflection.PropertyInfo property in itemProperties)
+            var otherProperties = OtherItem.GetType().GetProperties();
+            var itemType = Item.GetType();
+            foreach (System.Reflection.PropertyInfo property in otherProperties)
             {
-                var tmpInfo = infoProperty.GetProperty(property.Name);
+                var tmpInfo = itemType.GetProperty(property.Name);
                 if (tmpInfo != null)
                 {
                     var objVal = property.GetValue(OtherItem, null);
@@ -417,10 +417,10 @@ namespace ShareFunc
                     if (Control is RadioButtonList)
                         try
                         {
-                            RadioButtonList tmpDDL = ((RadioButtonList)Control);
-                            if (tmpDDL.SelectedIndex > -1)
-                                tmpDDL.Items.FindByValue(tmpDDL.SelectedValue).Selected = false;
-                            tmpDDL.Items.FindByValue(val).Selected = true;
+                            RadioButtonList tmpRBL = ((RadioButtonList)Control);
+                            if (tmpRBL.SelectedIndex > -1)
+                                tmpRBL.Items.FindByValue(tmpRBL.SelectedValue).Selected = false;
+                            tmpRBL.Items.FindByValue(val).Selected = true;
                         }
                         catch { }
                     if (Control is CheckBox)
@@ -835,9 +835,9 @@ namespace ShareFunc
         //判斷整數
         public static Boolean IsWholeNumber(this String tmpValue)
         {
-            String patern = @"[^0-9]";
+            String pattern = @"[^0-9]";
             if (!String.IsNullOrWhiteSpace(tmpValue))
-                return !Regex.IsMatch(tmpValue, patern);
+                return !Regex.IsMatch(tmpValue, pattern);
             else
                 return false;
         }
@@ -848,11 +848,11 @@ namespace ShareFunc
         /// <returns></returns>
         public static Boolean IsTelePhone(this String tmpValue)
         {
-            String telePaternY = @"(^\(?(\d{0,4})\)?[\s\-]?(\d{0,4})?[\s\-]?(\d{0,4})$)";
-            String telePaternN = @"(^\(?(\d{0,4})\)?[\s\-]?(\d{0,4})?[\s\-]?(\d{0,4})[\s\#](\d{0,4})$)";
+            String telePatternY = @"(^\(?(\d{0,4})\)?[\s\-]?(\d{0,4})?[\s\-]?(\d{0,4})$)";
+            String telePatternN = @"(^\(?(\d{0,4})\)?[\s\-]?(\d{0,4})?[\s\-]?(\d{0,4})[\s\#](\d{0,4})$)";
 
             if (!String.IsNullOrWhiteSpace(tmpValue))
-                return Regex.IsMatch(tmpValue, telePaternY + "|" + telePaternN);
+                return Regex.IsMatch(tmpValue, telePatternY + "|" + telePatternN);
             else
                 return false;
         }

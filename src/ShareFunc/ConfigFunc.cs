@@ -57,8 +57,8 @@ namespace ShareFunc {
             }
             else
             {
-                Uri webConfigurationFileDir = new Uri(Assembly.GetExecutingAssembly().CodeBase);
-                Uri webConfigurationFile = new Uri(Path.GetDirectoryName(webConfigurationFileDir.LocalPath) + "/" + pRelativePath + pFileName);
+                Uri assemblyFile = new Uri(Assembly.GetExecutingAssembly().CodeBase);
+                Uri webConfigurationFile = new Uri(Path.GetDirectoryName(assemblyFile.LocalPath) + "/" + pRelativePath + pFileName);
                 ExeConfigurationFileMap webConfigs = new ExeConfigurationFileMap { ExeConfigFilename = webConfigurationFile.LocalPath };
                 config = ConfigurationManager.OpenMappedExeConfiguration(webConfigs, ConfigurationUserLevel.None);
             }

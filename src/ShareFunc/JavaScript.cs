@@ -17,9 +17,9 @@ namespace ShareFunc {
         {
             pMsg = !string.IsNullOrEmpty(pMsg) ? pMsg : string.Empty;
 
-            Regex Regex = new Regex(@"['""]|[\\](?![ntrfb])");
+            Regex regex = new Regex(@"['""]|[\\](?![ntrfb])");
             MatchEvaluator evaluator = pMatch => @"\" + pMatch.ToString();
-            pMsg = Regex.Replace(pMsg, evaluator);
+            pMsg = regex.Replace(pMsg, evaluator);
 
             pMsg = pMsg.Replace(Environment.NewLine, @"\r\n");
             
@@ -43,7 +43,7 @@ try {
         public static void RegisterStartupJS(string pRegisterKey, string pJavaScript)
         {
             Page _thisPage = (Page)HttpContext.Current.Handler;
-            if (ScriptManager.GetCurrent((Page)HttpContext.Current.Handler) != null)
+            if (ScriptManager.GetCurrent(_thisPage) != null)
             {
                 // 檢查使用者瀏覽的網頁中，是否已經註冊指定的啟動指令碼
                 if (!_thisPage.ClientScript.IsStartupScriptRegistered(_thisPage.GetType(), pRegisterKey))

@@ -1,5 +1,5 @@
 // SQL Server stand-in: SQL Server can't be had here, so this small server answers the part of TDS 7.4 that
-// SqlClient sends for ShareFunc's database jobs (pre-login without TLS, login, SQL batches, sp_executesql RPCs,
+// SqlClient sends for ShareFunc's database functions (pre-login without TLS, login, SQL batches, sp_executesql RPCs,
 // transaction manager requests, bulk loads) and hands the SQL to SQLite through Mono.Data.Sqlite.
 // It listens on 127.0.0.1 only, checks no login, and serves every client on one SQLite connection, one request at a time.
 using System;

@@ -8,7 +8,7 @@ using SqlServerStandIn;
 using Xunit;
 
 namespace ShareFunc.Tests {
-    /// <summary>The database jobs through DBManager and DBFunc, on the SQL Server stand-in started in-process.</summary>
+    /// <summary>The database functions of DBManager and DBFunc, on the SQL Server stand-in started in-process.</summary>
     public class DatabaseTests : IDisposable {
         readonly TdsServer server = new TdsServer(0, ":memory:");
 
